@@ -104,9 +104,8 @@ internal sealed class LicensePurchaseForm : Form
         // Machine id and licence are URL-escaped so characters such as + or & in a key can't break
         // the query; months needs no escaping because it comes only from the fixed button values.
         string url="https://bradavo.example/license-payment.php?months="+months+"&machine="+Uri.EscapeDataString(LicenseService.MachineId)+"&license="+Uri.EscapeDataString(token);
-        // UseShellExecute must be true on .NET 6 for the URL to open in the default browser;
-        // without it Process.Start treats the URL as a program and throws.
-        Process.Start(new ProcessStartInfo(url){UseShellExecute=true});state.Text="Ödeme sayfası açıldı. Ödeme tamamlanınca 'Ödemeyi kontrol et' düğmesine basın.";state.ForeColor=Color.FromArgb(13,116,144);
+        // MainForm.OpenUrl opens the page in the default browser.
+        MainForm.OpenUrl(url);state.Text="Ödeme sayfası açıldı. Ödeme tamamlanınca 'Ödemeyi kontrol et' düğmesine basın.";state.ForeColor=Color.FromArgb(13,116,144);
     }
     /// <summary>
     /// Verifies the licence stored by LicenseService rather than the token field; on failure the

@@ -444,6 +444,8 @@ internal sealed class MainForm : Form
         grid.EnableHeadersVisualStyles = false;
         grid.ColumnHeadersDefaultCellStyle = new DataGridViewCellStyle { BackColor = Color.FromArgb(249, 251, 252), ForeColor = Navy, Font = new Font("Segoe UI Semibold", 9), SelectionBackColor = Color.FromArgb(249, 251, 252) };
         grid.DefaultCellStyle = new DataGridViewCellStyle { BackColor = Color.White, ForeColor = Navy, SelectionBackColor = Color.FromArgb(230, 247, 250), SelectionForeColor = Navy, Padding = new Padding(4, 0, 4, 0) };
+        // Mono does not fill a cell style's missing font from the grid, and paints no cell without one.
+        grid.DefaultCellStyle.Font = Font;
         // "pick" is the checkbox that SelectedIndexes reads first. AddPaths adds every row already
         // checked.
         grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "pick", HeaderText = "", FillWeight = 8, MinimumWidth = 32 });
@@ -598,9 +600,10 @@ internal sealed class MainForm : Form
 
     /// <summary>
     /// UseShellExecute must be true for a URL to open in the default browser; without it the string
-    /// would be started as a program.
+    /// would be started as a program. Mono 6.8 on Linux fails to hand such a URL on to xdg-open
+    /// ("Cannot find the specified file"), so there xdg-open is started directly.
     /// </summary>
-    private static void OpenUrl(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+    internal static void OpenUrl(string url) => Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false } : new ProcessStartInfo(url) { UseShellExecute = true });
     /// <summary>
     /// Matches the extension case-insensitively, so "A.PDF" passes while "a.tif.bak" does not. The
     /// file's contents are not checked.

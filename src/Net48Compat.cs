@@ -2,7 +2,7 @@
  * Members that the program's files call and that .NET Framework 4.8 lacks, filled as C# 14
  * extension members so the calling lines stay as they are.
  */
-internal enum HighDpiMode { Unaware, SystemAware, PerMonitor, PerMonitorV2, DpiUnawareGdiScaled }
+internal enum HighDpiMode { SystemAware }
 
 internal static class Net48Compat
 {
@@ -15,7 +15,7 @@ internal static class Net48Compat
     extension(FolderBrowserDialog dialog)
     {
         // net48's folder dialog has no title of its own and always shows Description inside it.
-        public bool UseDescriptionForTitle { get => true; set { } }
+        public bool UseDescriptionForTitle { set { } }
     }
 
     extension(string value)

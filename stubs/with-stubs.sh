@@ -13,4 +13,6 @@ export BRADAVO_LICENSE_SERVER="http://127.0.0.1:$(head -n1 "$ports")/"
 export PATH="$stubs:$PATH"
 . "$stubs/pdf-printer.sh"
 trap 'kill $server $BRADAVO_CUPS_PID 2>/dev/null; wait; rm -rf "$ports" "$BRADAVO_CUPS_DIR"' EXIT
-if [ -n "${DISPLAY:-}" ]; then "$@"; else xvfb-run -a -s "-screen 0 1600x1000x24" "$@"; fi
+if [ -n "${DISPLAY:-}" ]; then "$@"; exit; fi
+command -v xvfb-run >/dev/null || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq xvfb xauth >/dev/null; }
+xvfb-run -a -s "-screen 0 1600x1000x24" "$@"

@@ -29,18 +29,22 @@ public class LicenseServiceTests : IDisposable
         File.WriteAllText(KeyPath, key);
     }
 
-    [Fact]
-    public async Task EmptyKey_IsRefusedWithoutAskingTheServer()
+    /// <summary>Runs a check with the licence server's address pointing at a closed port.</summary>
+    private static async Task<LicenseResult> WithNoServer(Func<Task<LicenseResult>> check)
     {
         var server = Environment.GetEnvironmentVariable("BRADAVO_LICENSE_SERVER");
         Environment.SetEnvironmentVariable("BRADAVO_LICENSE_SERVER", "http://127.0.0.1:1/");
-        try
-        {
-            var result = await LicenseService.ActivateOnlineAsync("  \r\n ");
-            Assert.False(result.Allowed);
-            Assert.Equal("Lütfen lisans anahtarınızı girin.", result.Error);
-        }
+        try { return await check(); }
         finally { Environment.SetEnvironmentVariable("BRADAVO_LICENSE_SERVER", server); }
+    }
+
+    [Fact]
+    public async Task EmptyKey_IsRefusedWithoutAskingTheServer()
+    {
+        var result = await WithNoServer(() => LicenseService.ActivateOnlineAsync("  \r\n "));
+
+        Assert.False(result.Allowed);
+        Assert.Equal("Lütfen lisans anahtarınızı girin.", result.Error);
     }
 
     [Fact]
@@ -78,15 +82,10 @@ public class LicenseServiceTests : IDisposable
     [Fact]
     public async Task UnreachableServer_IsARefusal()
     {
-        var server = Environment.GetEnvironmentVariable("BRADAVO_LICENSE_SERVER");
-        Environment.SetEnvironmentVariable("BRADAVO_LICENSE_SERVER", "http://127.0.0.1:1/");
-        try
-        {
-            var result = await LicenseService.StartTrialOnlineAsync();
-            Assert.False(result.Allowed);
-            Assert.StartsWith("Lisans sunucusuna ulaşılamadı", result.Error);
-        }
-        finally { Environment.SetEnvironmentVariable("BRADAVO_LICENSE_SERVER", server); }
+        var result = await WithNoServer(LicenseService.StartTrialOnlineAsync);
+
+        Assert.False(result.Allowed);
+        Assert.StartsWith("Lisans sunucusuna ulaşılamadı", result.Error);
     }
 
     [Fact]

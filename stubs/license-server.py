@@ -31,6 +31,8 @@ class Handler(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header('Content-Type', 'application/json; charset=utf-8')
         self.send_header('Content-Length', str(len(body)))
+        # Each answer ends its connection, so the client never sends on a socket the server closed.
+        self.send_header('Connection', 'close')
         self.end_headers()
         self.wfile.write(body)
 

@@ -222,7 +222,7 @@ public static class UdfDocumentConverter
         w.WriteStartDocument();
         w.WriteStartElement("w", "document", ns);
         w.WriteStartElement("w", "body", ns);
-        foreach (var paragraph in document.Text.Split('\n'))
+        foreach (var paragraph in document.Text.Replace("\r", string.Empty).Split('\n'))
         {
             w.WriteStartElement("w", "p", ns);
             w.WriteStartElement("w", "pPr", ns); w.WriteStartElement("w", "spacing", ns); w.WriteAttributeString("w", "after", ns, "120"); w.WriteEndElement(); w.WriteEndElement();

@@ -98,6 +98,11 @@ internal sealed class MainForm : Form
     /// for the life of the window.
     /// </summary>
     private readonly List<string> history = [];
+    /// <summary>
+    /// Set while ConvertSelected runs; its DoEvents would otherwise let a click start another run
+    /// or clear the rows the loop still indexes.
+    /// </summary>
+    private bool converting;
 
     public MainForm(string[] initialFiles)
     {
@@ -718,6 +723,7 @@ internal sealed class MainForm : Form
     /// </summary>
     private void ConvertSelected(string format)
     {
+        if (converting) return;
         var selected = SelectedIndexes().Distinct().ToArray();
         var indexes = selected.Where(i => i >= 0 && i < grid.Rows.Count && IsUdf(((DocumentRow)grid.Rows[i].Tag!).Path)).ToArray();
         if (indexes.Length == 0)
@@ -729,6 +735,7 @@ internal sealed class MainForm : Form
         Directory.CreateDirectory(outputFolder);
         progress.Maximum = indexes.Length; progress.Value = 0;
         var failed = 0;
+        converting = true;
         foreach (var index in indexes)
         {
             var row = (DocumentRow)grid.Rows[index].Tag!;
@@ -755,6 +762,7 @@ internal sealed class MainForm : Form
             grid.Rows[index].Cells["state"].Value = row.State;
             progress.Value++;
         }
+        converting = false;
         // With 5 UDF rows and 1 failure, the status reads "4/5 UDF tamamlandı".
         status.Text = $"{indexes.Length - failed}/{indexes.Length} UDF tamamlandı";
         RefreshStats();
@@ -780,7 +788,7 @@ internal sealed class MainForm : Form
     /// </summary>
     private void ClearList()
     {
-        if (documents.Count == 0) return;
+        if (documents.Count == 0 || converting) return;
         if (MessageBox.Show("Liste temizlensin mi? Dosyalar bilgisayardan silinmez.", "Listeyi temizle", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
         documents.Clear(); grid.Rows.Clear(); progress.Value = 0; status.Text = "İşlem bekleniyor"; RefreshStats();
     }

@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace BradaVo.Tests;
 
 /// <summary>
@@ -61,6 +63,23 @@ public class MainFormTests
         Assert.Equal(2, history.Count);
         Assert.Contains("HATA • bos.udf", history[0]);
         Assert.EndsWith("dilekce.udf → " + Path.Combine(output, "dilekce (2).pdf"), history[1]);
+        Assert.Equal(new[] { "BradaVo" }, dialogs);
+    }
+
+    [Fact]
+    public void Convert_IgnoresClicksThatWouldRestartOrClearTheRunningConversion()
+    {
+        var output = Path.Combine(folder, "çıktı");
+        using var form = new MainForm([TestFiles.Udf(folder, "a.udf", ("content.xml", TestFiles.UdfXml("Bir"))), TestFiles.Udf(folder, "b.udf", ("content.xml", TestFiles.UdfXml("İki")))]);
+        typeof(MainForm).GetField("outputFolder", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(form, output);
+        form.Show();
+        // Runs inside the conversion's first DoEvents, as a user's clicks would.
+        form.BeginInvoke(new Action(() => { Click(form, "PDF'ye Çevir"); Click(form, "Listeyi Temizle"); }));
+
+        var dialogs = TestFiles.ClosingDialogs(() => Click(form, "PDF'ye Çevir"));
+
+        Assert.Equal(new[] { "PDF Oluşturuldu", "PDF Oluşturuldu" }, States(form));
+        Assert.Equal(new[] { "a.pdf", "b.pdf" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal(new[] { "BradaVo" }, dialogs);
     }
 

@@ -646,7 +646,19 @@ internal sealed class MainForm : Form
         if (dialog.ShowDialog() != DialogResult.OK) return;
         // Scans the chosen folder and all its subfolders, passing only supported files on to
         // AddPaths.
-        AddPaths(Directory.EnumerateFiles(dialog.SelectedPath, "*.*", SearchOption.AllDirectories).Where(IsSupported));
+        AddPaths(ReadableFiles(dialog.SelectedPath).Where(IsSupported));
+    }
+
+    /// <summary>
+    /// Every file in the folder and its subfolders; a subfolder whose listing is denied (such as a
+    /// protected junction under Documents) is passed over with all below it.
+    /// </summary>
+    private static IEnumerable<string> ReadableFiles(string folder)
+    {
+        string[] files, subfolders;
+        try { files = Directory.GetFiles(folder); subfolders = Directory.GetDirectories(folder); }
+        catch (UnauthorizedAccessException) { return []; }
+        return files.Concat(subfolders.SelectMany(ReadableFiles));
     }
 
     /// <summary>
@@ -876,7 +888,7 @@ internal sealed class MainForm : Form
         // Dropped folders are expanded recursively, while dropped files go to AddPaths as they
         // are, to be filtered there.
         var paths = (string[]?)e.Data?.GetData(DataFormats.FileDrop) ?? [];
-        AddPaths(paths.SelectMany(p => Directory.Exists(p) ? Directory.EnumerateFiles(p, "*.*", SearchOption.AllDirectories).Where(IsSupported) : [p]));
+        AddPaths(paths.SelectMany(p => Directory.Exists(p) ? ReadableFiles(p).Where(IsSupported) : [p]));
     }
     /// <summary>
     /// Appends " (n)" starting at 2 until the name is free. If "a.pdf" and "a (2).pdf" exist, the

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace BradaVo.Tests;
 
@@ -81,6 +82,28 @@ public class MainFormTests
         Assert.Equal(new[] { "PDF Oluşturuldu", "PDF Oluşturuldu" }, States(form));
         Assert.Equal(new[] { "a.pdf", "b.pdf" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal(new[] { "BradaVo" }, dialogs);
+    }
+
+    [DllImport("libc")] private static extern int chmod(string path, int mode);
+    [DllImport("libc")] private static extern int setfsuid(int uid);
+
+    [Fact]
+    public void DroppedFolder_AddsTheFilesBelowItAndPassesOverAnUnreadableSubfolder()
+    {
+        var udf = TestFiles.Udf(Directory.CreateDirectory(Path.Combine(folder, "alt")).FullName, "a.udf", ("content.xml", TestFiles.UdfXml("Metin")));
+        File.WriteAllText(Path.Combine(folder, "not.txt"), "metin");
+        var locked = Directory.CreateDirectory(Path.Combine(folder, "kilitli")).FullName;
+        TestFiles.Tiff(locked, "gizli.tif", 1);
+        chmod(locked, 0);
+        using var form = new MainForm([]);
+        var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { folder }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+
+        // Root reads any folder; as another filesystem user the permission bits hold.
+        setfsuid(65534);
+        try { typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, [drop]); }
+        finally { setfsuid(0); chmod(locked, 0b111_101_101); }
+
+        Assert.Equal(new[] { "a.udf" }, TestFiles.Field<DataGridView>(form, "grid").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["name"].Value));
     }
 
     [Fact]

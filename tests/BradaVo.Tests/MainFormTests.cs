@@ -90,7 +90,7 @@ public class MainFormTests
     [Fact]
     public void DroppedFolder_AddsTheFilesBelowItAndPassesOverAnUnreadableSubfolder()
     {
-        var udf = TestFiles.Udf(Directory.CreateDirectory(Path.Combine(folder, "alt")).FullName, "a.udf", ("content.xml", TestFiles.UdfXml("Metin")));
+        TestFiles.Udf(Directory.CreateDirectory(Path.Combine(folder, "alt")).FullName, "a.udf", ("content.xml", TestFiles.UdfXml("Metin")));
         File.WriteAllText(Path.Combine(folder, "not.txt"), "metin");
         var locked = Directory.CreateDirectory(Path.Combine(folder, "kilitli")).FullName;
         TestFiles.Tiff(locked, "gizli.tif", 1);

@@ -7,8 +7,6 @@
  * open LicenseForm as a child and passes the child's OK up as its own, so callers of either dialog
  * need only check for OK.
  */
-using System.Diagnostics;
-
 namespace BradaVo;
 
 internal sealed class LicenseForm : Form
@@ -30,7 +28,7 @@ internal sealed class LicenseForm : Form
         var machine = new TextBox { Text = LicenseService.MachineId, ReadOnly = true, Location = new Point(32, 102), Size = new Size(430, 32), BackColor = Color.FromArgb(31, 41, 55), ForeColor = Color.White, BorderStyle = BorderStyle.FixedSingle };
         // The caption stays "Kopyalandı" after the first click and is never reset.
         var copy = Button("Kopyala", new Point(474, 100), 105); copy.Click += (_, _) => { Clipboard.SetText(machine.Text); copy.Text = "Kopyalandı"; };
-        var lbl = new Label { Text = "Lisans anahtarı", AutoSize = true, Location = new Point(31, 157) };
+        var keyLabel = new Label { Text = "Lisans anahtarı", AutoSize = true, Location = new Point(31, 157) };
         token.Location=new Point(32,184);token.Size=new Size(547,105);token.BackColor=Color.FromArgb(31,41,55);token.ForeColor=Color.White;token.BorderStyle=BorderStyle.FixedSingle;
         var trial = Button("1 Gün Ücretsiz Dene", new Point(32, 315), 245); trial.BackColor = Color.FromArgb(13, 148, 136);
         var activate = Button("Lisansı etkinleştir", new Point(369, 315), 210); activate.BackColor = Color.FromArgb(37, 99, 235);
@@ -41,7 +39,7 @@ internal sealed class LicenseForm : Form
         // Passes token.Text unchanged to ActivateOnlineAsync and follows the same disable, await,
         // then close or restore pattern as the trial button.
         activate.Click += async (_, _) => { activate.Enabled = false; activate.Text = "Doğrulanıyor..."; var r = await LicenseService.ActivateOnlineAsync(token.Text); if (r.Allowed) { DialogResult = DialogResult.OK; Close(); } else { MessageBox.Show(r.Error, "Aktivasyon başarısız", MessageBoxButtons.OK, MessageBoxIcon.Warning); activate.Enabled = true; activate.Text = "Lisansı etkinleştir"; } };
-        Controls.AddRange(new Control[] { title, info, machine, copy, lbl, token, trial, activate });
+        Controls.AddRange(new Control[] { title, info, machine, copy, keyLabel, token, trial, activate });
         // Because the key box leaves AcceptsReturn off, pressing Enter there also triggers
         // activation instead of adding a new line.
         AcceptButton = activate;
@@ -94,7 +92,7 @@ internal sealed class LicensePurchaseForm : Form
         Controls.Add(new Label{Text="Ödeme PayTR güvenli ödeme sayfasında tamamlanır. Kart bilgileri BradaVo tarafından saklanmaz.",AutoSize=true,ForeColor=Color.FromArgb(100,116,139),Location=new Point(31,410)});
     }
 
-    private static Button Package(string text,int x,int y){var b=new Button{Text=text,Location=new Point(x,y),Size=new Size(175,92),FlatStyle=FlatStyle.Flat,BackColor=Color.White,ForeColor=Color.FromArgb(13,148,136),Font=new Font("Segoe UI Semibold",13F),Cursor=Cursors.Hand};return b;}
+    private static Button Package(string text,int x,int y)=>new Button{Text=text,Location=new Point(x,y),Size=new Size(175,92),FlatStyle=FlatStyle.Flat,BackColor=Color.White,ForeColor=Color.FromArgb(13,148,136),Font=new Font("Segoe UI Semibold",13F),Cursor=Cursors.Hand};
 
     private void OpenPayment(string months)
     {

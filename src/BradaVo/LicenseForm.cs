@@ -57,7 +57,7 @@ internal sealed class LicensePurchaseForm : Form
     private readonly Label state = new();
     private readonly Button check = new();
 
-    public LicensePurchaseForm(string reason)
+    public LicensePurchaseForm(string? reason)
     {
         Program.ApplyAppIcon(this);
         // A missing stored licence becomes an empty string, which OpenPayment treats as no

@@ -79,7 +79,7 @@ public static class UdfDocumentConverter
                 // Lower-priority entries are read only if no such entry yields enough text.
                 if (EntryPriority(entry.FullName) >= 100 && value.Length > 20) break;
             }
-            catch (System.Xml.XmlException)
+            catch (XmlException)
             {
                 // An entry that is not well-formed XML, or that has a DTD, is skipped. Any other
                 // exception still propagates out of Read.
@@ -113,7 +113,7 @@ public static class UdfDocumentConverter
         stream.CopyTo(mem);
         mem.Position = 0;
         try { return ExtractMarkup(mem); }
-        catch (System.Xml.XmlException)
+        catch (XmlException)
         {
             mem.Position = 0;
             // The fallback returns the bytes as text, taking the encoding from a byte-order mark

@@ -469,7 +469,7 @@ internal sealed class MainForm : Form
         {
             if (grid.Columns[e.ColumnIndex].Name != "state" || e.Value is not string state) return;
             e.CellStyle!.ForeColor = state == "Hata" ? Color.FromArgb(210, 45, 45) :
-                (state == "PDF Oluşturuldu" ? Color.FromArgb(35, 150, 62) : state == "Açıldı" ? Blue : Color.FromArgb(35, 150, 62));
+                state == "Açıldı" ? Blue : Color.FromArgb(35, 150, 62);
         };
         grid.DragEnter += DragEnterFiles; grid.DragDrop += DropFiles; grid.AllowDrop = true;
         holder.Controls.Add(grid);

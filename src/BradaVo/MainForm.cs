@@ -882,8 +882,8 @@ internal sealed class MainForm : Form
     /// Shows the copy cursor only for file drops; anything else keeps the default effect, and the
     /// drop is refused.
     /// </summary>
-    private void DragEnterFiles(object? s, DragEventArgs e) { if (e.Data?.GetDataPresent(DataFormats.FileDrop) == true) e.Effect = DragDropEffects.Copy; }
-    private void DropFiles(object? s, DragEventArgs e)
+    private void DragEnterFiles(object? sender, DragEventArgs e) { if (e.Data?.GetDataPresent(DataFormats.FileDrop) == true) e.Effect = DragDropEffects.Copy; }
+    private void DropFiles(object? sender, DragEventArgs e)
     {
         // Dropped folders are expanded recursively, while dropped files go to AddPaths as they
         // are, to be filtered there.

@@ -49,7 +49,7 @@ public class MainFormTests
         var bad = TestFiles.Udf(folder, "bos.udf", ("content.xml", "<template/>"));
         var pdf = TestFiles.Pdf(folder, "ek.pdf", 1);
         using var form = new MainForm([good, bad, pdf]);
-        typeof(MainForm).GetField("outputFolder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.SetValue(form, output);
+        typeof(MainForm).GetField("outputFolder", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(form, output);
         form.Show();
 
         var dialogs = TestFiles.ClosingDialogs(() => Click(form, "PDF'ye Çevir"));

@@ -27,7 +27,7 @@ internal sealed class DocumentViewerForm : Form
         this.paths = paths;
         Text = "BradaVo - Belge Görüntüleyici"; Size = new Size(1100, 760); StartPosition = FormStartPosition.CenterParent; BackColor = Canvas; Font = new Font("Segoe UI", 9.5F); ForeColor = Navy;
         files.Dock = DockStyle.Left; files.Width = 240; files.BorderStyle = BorderStyle.None; files.IntegralHeight = false; files.ItemHeight = 24;
-        files.Items.AddRange(paths.Select(p => (object)Path.GetFileName(p)).ToArray());
+        files.Items.AddRange(paths.Select(p => Path.GetFileName(p)).ToArray());
         title.Dock = DockStyle.Top; title.Height = 44; title.Padding = new Padding(14, 0, 0, 0); title.TextAlign = ContentAlignment.MiddleLeft; title.Font = new Font("Segoe UI Semibold", 12F);
         view.Dock = DockStyle.Fill; view.BackColor = Color.FromArgb(226, 232, 240);
         Controls.Add(view);
